@@ -1,4 +1,4 @@
-using FennoLix.Log;
+using FennoLix.ErrLog;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -170,8 +170,7 @@ namespace FennoLix.Interface
                 Hashtable data = new Hashtable();
                 data.Add("isDeleted", isDelete);
                 string json = HttpTool.doHttpDelete("/pm/TcBidTempinfoController/delete/" + serviceId, data, token);
-                // The reply is logged under the save path, not the delete path.
-                Log.data("/pm/TcBidTempinfoController/save", json);
+                Log.data("/pm/TcBidTempinfoController/delete", json);
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 dynamic jsonObj = serializer.Deserialize<dynamic>(json);
                 //判断微服务返回值
