@@ -1,0 +1,106 @@
+using FennoLix.Data;
+using FennoLix.ErrLog;
+using FennoLix.FileIo;
+using FennoLix.http;
+using FennoLix.Interface;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>
+/// The library's plain parts: JSON and list conversion, settings, folders and logs.
+/// </summary>
+public class LibraryTests
+{
+    public class Item
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+    }
+
+    public LibraryTests()
+    {
+        TestEnv.Init();
+    }
+
+    [Fact]
+    public void JsonTextBecomesTables()
+    {
+        DataSet one = JsonData.ToDataSet("{\"success\":true,\"msg\":\"\",\"data\":{\"id\":7,\"name\":\"a\"}}");
+        Assert.Equal("True", one.Tables["resTable"].Rows[0]["success"].ToString());
+        Assert.Equal(7, one.Tables["dataTable"].Rows.Cast<DataRow>().Single()["id"]);
+        Assert.Empty(JsonData.ToDataSet("{}").Tables);
+
+        DataTable rows = JsonData.ToDataTabel("[{\"a\":1},{\"b\":\"x\",\"a\":2}]");
+        Assert.Equal(new[] { "a", "b" }, rows.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.Equal(DBNull.Value, rows.Rows[0]["b"]);
+        Assert.Equal("2", rows.Rows[1]["a"]);
+    }
+
+    [Fact]
+    public void ListToTableAndBack()
+    {
+        List<Item> items = new List<Item> { new Item { id = "1", name = "a" }, new Item { id = "2" } };
+        DataTable table = items.ToDataTable();
+        Assert.Equal("tableFromList", table.TableName);
+        Assert.Equal(DBNull.Value, table.Rows[1]["name"]);
+        List<Item> back = DataConvert.TableToList<Item>(table);
+        Assert.Equal(new[] { "a", "" }, back.Select(i => i.name));
+    }
+
+    [Fact]
+    public void SettingsComeFromConfigXmlElseAppSettings()
+    {
+        Assert.Equal("http://127.0.0.1:18080", ConfigData.getServiceUrl());
+        Assert.Equal("1.0.0", ConfigData.getVersion());
+        Assert.Null(ConfigData.getServiceUrl("NoSuchKey"));
+        Assert.Null(ConfigData.getBiddingTitle);
+        string config = Path.Combine(TestEnv.BaseDir, "config.xml");
+        File.WriteAllText(config, "<config><ServiceUrl>http://other/</ServiceUrl><Version></Version></config>");
+        try
+        {
+            Assert.Equal("http://other/", ConfigData.getServiceUrl());
+            Assert.Equal("", ConfigData.getVersion());
+        }
+        finally
+        {
+            File.Delete(config);
+        }
+    }
+
+    [Fact]
+    public void FoldersAreMadeCopiedAndDeleted()
+    {
+        string src = Path.Combine(TestEnv.BaseDir, "dirtry"), dest = Path.Combine(TestEnv.BaseDir, "dircopy");
+        Assert.True(DirTool.CreDir(Path.Combine(src, "sub"), false));
+        File.WriteAllText(Path.Combine(src, "sub", "f.txt"), "1");
+        Directory.CreateDirectory(dest);
+        File.WriteAllText(Path.Combine(dest, "old.txt"), "0");
+
+        Assert.True(DirTool.CopyDir(src, dest));
+        Assert.Equal("1", File.ReadAllText(Path.Combine(dest, "sub", "f.txt")));
+        Assert.True(File.Exists(Path.Combine(dest, "old.txt")));
+        Assert.False(DirTool.CopyDir(Path.Combine(TestEnv.BaseDir, "none"), dest));
+
+        Assert.True(DirTool.CreDir(src, true));
+        Assert.False(Directory.Exists(src));
+        Assert.True(DirTool.DelDir(dest));
+        Assert.False(Directory.Exists(dest));
+        Assert.False(DirTool.DelDir(dest));
+        Assert.False(DirTool.OpenFile(Path.Combine(TestEnv.BaseDir, "none.txt")));
+    }
+
+    [Fact]
+    public void LogsAppendUnderTodaysFolder()
+    {
+        string day = Path.Combine(TestEnv.BaseDir, "log", DateTime.Now.ToString("yyyyMMdd"));
+        string marker = Guid.NewGuid().ToString("N");
+        Log.log(marker);
+        Log.data("/some/url", marker);
+        Assert.Contains(marker + " \r\n", File.ReadAllText(Path.Combine(day, "errLog", "errLog.txt")));
+        Assert.Contains("url:/some/url\r\ndata:" + marker, File.ReadAllText(Path.Combine(day, "data", "data.txt")));
+    }
+}
