@@ -15,12 +15,6 @@ using Xunit;
 /// </summary>
 public class LibraryTests
 {
-    public class Item
-    {
-        public string id { get; set; }
-        public string name { get; set; }
-    }
-
     public LibraryTests()
     {
         TestEnv.Init();
@@ -43,11 +37,11 @@ public class LibraryTests
     [Fact]
     public void ListToTableAndBack()
     {
-        List<Item> items = new List<Item> { new Item { id = "1", name = "a" }, new Item { id = "2" } };
+        List<DbToolTests.Note> items = new List<DbToolTests.Note> { new DbToolTests.Note { id = "1", name = "a" }, new DbToolTests.Note { id = "2" } };
         DataTable table = items.ToDataTable();
         Assert.Equal("tableFromList", table.TableName);
         Assert.Equal(DBNull.Value, table.Rows[1]["name"]);
-        List<Item> back = DataConvert.TableToList<Item>(table);
+        List<DbToolTests.Note> back = DataConvert.TableToList<DbToolTests.Note>(table);
         Assert.Equal(new[] { "a", "" }, back.Select(i => i.name));
     }
 
