@@ -22,24 +22,24 @@ namespace FennoLix.Db
 
         public static int ExecuteNonQuery(string sql, SQLiteParameter[] ps)
         {
-            using (SQLiteConnection conn = new SQLiteConnection(getConnectionString()))
-            using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
-            {
-                if (ps != null)
-                {
-                    cmd.Parameters.AddRange(ps);
-                }
-                conn.Open();
-                return cmd.ExecuteNonQuery();
-            }
+            return ExecuteNonQuery(sql, ps, CommandType.Text);
         }
 
         public static int ExecuteNonQuery(string sql, CommandType type)
+        {
+            return ExecuteNonQuery(sql, null, type);
+        }
+
+        private static int ExecuteNonQuery(string sql, SQLiteParameter[] ps, CommandType type)
         {
             using (SQLiteConnection conn = new SQLiteConnection(getConnectionString()))
             using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
             {
                 cmd.CommandType = type;
+                if (ps != null)
+                {
+                    cmd.Parameters.AddRange(ps);
+                }
                 conn.Open();
                 return cmd.ExecuteNonQuery();
             }
