@@ -126,8 +126,8 @@ namespace SelreTra
 
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            // Every dispatcher exception is marked handled without logging, so the app keeps
-            // running.
+            // Every dispatcher exception is logged and marked handled, so the app keeps running.
+            Log.log(e.Exception.ToString());
             e.Handled = true;
         }
     }

@@ -68,6 +68,8 @@ public class CfcaTests
             Assert.NotEqual(data, File.ReadAllBytes(enc));
             Assert.True(CFCA.Decrypt(seal, enc, dec));
             Assert.Equal(data, File.ReadAllBytes(dec));
+            // Decrypting lets go of the encrypted file.
+            File.WriteAllText(enc, "");
         }
         finally
         {

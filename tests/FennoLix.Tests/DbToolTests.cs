@@ -13,6 +13,13 @@ public class DbToolTests
         public string memo { get; set; }
     }
 
+    public class Amount
+    {
+        public string id { get; set; }
+        public long? count { get; set; }
+        public decimal price { get; set; }
+    }
+
     public DbToolTests()
     {
         TestEnv.Init();
@@ -67,5 +74,22 @@ public class DbToolTests
         page = DbTool.Select("try_note", "name", "", "", 10, 1, out total);
         Assert.Equal(5, total);
         Assert.Equal(5, page.Rows.Count);
+    }
+
+    [Fact]
+    public void TypedColumnsKeepNullsAndFractions()
+    {
+        SQLiteHelper.ExecuteNonQuery("DROP TABLE IF EXISTS try_amount; CREATE TABLE try_amount (id TEXT, count INTEGER, price DECIMAL);", CommandType.Text);
+        DataTable rows = new DataTable();
+        rows.Columns.Add("id");
+        rows.Columns.Add("price");
+        rows.Rows.Add("1", "2.5");
+        Assert.True(DbTool.Insert("try_amount", rows));
+
+        Amount all = DbTool.Select<Amount>("try_amount").Single();
+        Assert.Null(all.count);
+        Assert.Equal(2.5m, all.price);
+        Assert.Equal(2.5m, DbTool.Select<Amount>("try_amount", "id='1'").Single().price);
+        Assert.Null(DbTool.SelectModel<Amount>("try_amount", "id='1'").count);
     }
 }

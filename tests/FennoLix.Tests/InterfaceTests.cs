@@ -123,6 +123,7 @@ public class InterfaceTests
         Assert.Equal("203", opening.Rows.Cast<DataRow>().Single()["id"]);
         DataTable review = BidInterface.getTempList(token, 1, 10, "A", "1", "1", "1", "2").Tables["list"];
         Assert.Equal("201", review.Rows.Cast<DataRow>().Single()["id"]);
+        Assert.Empty(BidInterface.getTempList(token, 2, 1, "A", "1", "1", "1", "2").Tables["list"].Rows);
 
         DataTable terms = BidInterface.getAllAndValue(token, "101", "1", "1");
         Assert.Equal("城东建设公司", terms.Rows.Cast<DataRow>().Single()["招标人"]);

@@ -27,6 +27,10 @@ public class LibraryTests
         Assert.Equal("True", one.Tables["resTable"].Rows[0]["success"].ToString());
         Assert.Equal(7, one.Tables["dataTable"].Rows.Cast<DataRow>().Single()["id"]);
         Assert.Empty(JsonData.ToDataSet("{}").Tables);
+        Assert.Equal(DBNull.Value, JsonData.ToDataSet("{\"success\":true,\"msg\":null}").Tables["resTable"].Rows[0]["msg"]);
+        DataTable mixed = JsonData.ToDataSet("{\"data\":[{\"v\":2,\"n\":null},{\"v\":2.5,\"n\":\"x\"}]}").Tables["dataTable"];
+        Assert.Equal(new object[] { 2, 2.5m }, mixed.Rows.Cast<DataRow>().Select(r => r["v"]));
+        Assert.Equal(new object[] { DBNull.Value, "x" }, mixed.Rows.Cast<DataRow>().Select(r => r["n"]));
 
         DataTable rows = JsonData.ToDataTabel("[{\"a\":1},{\"b\":\"x\",\"a\":2}]");
         Assert.Equal(new[] { "a", "b" }, rows.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
@@ -43,6 +47,12 @@ public class LibraryTests
         Assert.Equal(DBNull.Value, table.Rows[1]["name"]);
         List<DbToolTests.Note> back = DataConvert.TableToList<DbToolTests.Note>(table);
         Assert.Equal(new[] { "a", "" }, back.Select(i => i.name));
+
+        DataTable typed = new List<DbToolTests.Amount> { new DbToolTests.Amount { id = "1", price = 2.5m } }.ToDataTable();
+        Assert.Equal(DBNull.Value, typed.Rows[0]["count"]);
+        DbToolTests.Amount amount = DataConvert.TableToList<DbToolTests.Amount>(typed).Single();
+        Assert.Null(amount.count);
+        Assert.Equal(2.5m, amount.price);
     }
 
     [Fact]
@@ -78,6 +88,11 @@ public class LibraryTests
         Assert.Equal("1", File.ReadAllText(Path.Combine(dest, "sub", "f.txt")));
         Assert.True(File.Exists(Path.Combine(dest, "old.txt")));
         Assert.False(DirTool.CopyDir(Path.Combine(TestEnv.BaseDir, "none"), dest));
+        // A nested file that can't be copied (here, locked) fails the whole copy.
+        using (File.Open(Path.Combine(src, "sub", "f.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            Assert.False(DirTool.CopyDir(src, dest));
+        }
 
         Assert.True(DirTool.CreDir(src, true));
         Assert.False(Directory.Exists(src));

@@ -1,3 +1,4 @@
+using FennoLix.http;
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -15,7 +16,7 @@ namespace FennoLix.CA
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
-                string strPin = "CFCA";
+                string strPin = ConfigData.getServiceUrl("CaPin");
                 string strKeyID = string.Empty;
                 isSelectOk = cryptoAgent.SelectSignCert(strCardNo, strPin, strKeyID, strCSPName);
                 if (isSelectOk)
@@ -61,7 +62,7 @@ namespace FennoLix.CA
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
-                string strPin = "CFCA";
+                string strPin = ConfigData.getServiceUrl("CaPin");
                 string strKeyID = string.Empty;
                 isSelectOk = cryptoAgent.SelectSignCert(strCardNo, strPin, strKeyID, strCSPName);
                 if (isSelectOk)
@@ -112,7 +113,7 @@ namespace FennoLix.CA
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
-                string strPin = "CFCA";
+                string strPin = ConfigData.getServiceUrl("CaPin");
                 string strKeyID = string.Empty;
                 isSelectOk = cryptoAgent.SelectSignCert(strCardNo, strPin, strKeyID, strCSPName);
                 if (isSelectOk)
@@ -161,7 +162,7 @@ namespace FennoLix.CA
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
-                string strPin = "CFCA";
+                string strPin = ConfigData.getServiceUrl("CaPin");
                 string strKeyID = string.Empty;
                 isSelectOk = cryptoAgent.SelectSignCert(strCardNo, strPin, strKeyID, strCSPName);
                 if (isSelectOk)
@@ -206,7 +207,7 @@ namespace FennoLix.CA
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
-                string strPin = "CFCA";
+                string strPin = ConfigData.getServiceUrl("CaPin");
                 string strKeyID = string.Empty;
                 byte[] btKey;
                 using (TripleDESCryptoServiceProvider keyProvider = new TripleDESCryptoServiceProvider())
@@ -263,7 +264,7 @@ namespace FennoLix.CA
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
-                string strPin = "CFCA";
+                string strPin = ConfigData.getServiceUrl("CaPin");
                 string strKeyID = string.Empty;
                 isSelectOk = cryptoAgent.SelectEncryptCert(strCardNo, strPin, strKeyID, strCSPName);
                 if (isSelectOk)
@@ -352,8 +353,8 @@ namespace FennoLix.CA
                 try
                 {
                     using (CryptoStream cryStream = new CryptoStream(dest, desProvider.CreateDecryptor(), CryptoStreamMode.Write))
+                    using (FileStream source = new FileStream(sourceFile, FileMode.Open))
                     {
-                        FileStream source = new FileStream(sourceFile, FileMode.Open);
                         byte[] btBuffer = new byte[2048];
                         while (source.Position < source.Length)
                         {

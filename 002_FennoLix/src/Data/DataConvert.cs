@@ -22,13 +22,13 @@ namespace FennoLix.Data
                     var tableValue = row[propertyInfo.Name];
                     if (tableValue == System.DBNull.Value)
                     {
-                        propertyInfo.SetValue(t, "", null);
+                        propertyInfo.SetValue(t, propertyInfo.PropertyType == typeof(string) ? "" : null, null);
                     }
                     else
                     {
                         if (tableValue is decimal)
                         {
-                            propertyInfo.SetValue(t, Convert.ToInt32(tableValue), null);
+                            propertyInfo.SetValue(t, Convert.ChangeType(tableValue, propertyInfo.PropertyType), null);
                         }
                         else
                         {
@@ -56,7 +56,7 @@ namespace FennoLix.Data
 
             propertyInfoList.ForEach(p =>
             {
-                resultTable.Columns.Add(p.Name, p.PropertyType);
+                resultTable.Columns.Add(p.Name, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
             });
 
             foreach (T item in _ienu)

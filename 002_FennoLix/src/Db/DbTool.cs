@@ -250,13 +250,13 @@ namespace FennoLix.Db
                     var tableValue = row[propertyInfo.Name];
                     if (tableValue == System.DBNull.Value)
                     {
-                        propertyInfo.SetValue(t, "", null);
+                        propertyInfo.SetValue(t, propertyInfo.PropertyType == typeof(string) ? "" : null, null);
                     }
                     else
                     {
                         if (tableValue is decimal)
                         {
-                            propertyInfo.SetValue(t, Convert.ToInt32(tableValue), null);
+                            propertyInfo.SetValue(t, Convert.ChangeType(tableValue, propertyInfo.PropertyType), null);
                         }
                         else
                         {
@@ -293,13 +293,13 @@ namespace FennoLix.Db
                     var tableValue = row[propertyInfo.Name];
                     if (tableValue == System.DBNull.Value || tableValue==null || tableValue == "")
                     {
-                        propertyInfo.SetValue(t, "", null);
+                        propertyInfo.SetValue(t, propertyInfo.PropertyType == typeof(string) ? "" : null, null);
                     }
                     else
                     {
                         if (tableValue is decimal)
                         {
-                            propertyInfo.SetValue(t, Convert.ToInt32(tableValue), null);
+                            propertyInfo.SetValue(t, Convert.ChangeType(tableValue, propertyInfo.PropertyType), null);
                         }
                         else
                         {
@@ -330,13 +330,13 @@ namespace FennoLix.Db
                     var tableValue = row[propertyInfo.Name];
                     if (tableValue == System.DBNull.Value || tableValue == null || tableValue == "")
                     {
-                        propertyInfo.SetValue(t, "", null);
+                        propertyInfo.SetValue(t, propertyInfo.PropertyType == typeof(string) ? "" : null, null);
                     }
                     else
                     {
                         if (tableValue is decimal)
                         {
-                            propertyInfo.SetValue(t, Convert.ToInt32(tableValue), null);
+                            propertyInfo.SetValue(t, Convert.ChangeType(tableValue, propertyInfo.PropertyType), null);
                         }
                         else
                         {

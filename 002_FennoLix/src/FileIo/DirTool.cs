@@ -25,6 +25,7 @@ namespace FennoLix.FileIo
                         if (File.Exists(f))
                         {
                             //如果有子文件删除文件
+                            File.SetAttributes(f, FileAttributes.Normal);
                             File.Delete(f);
                             Console.WriteLine(f);
                         }
@@ -57,7 +58,7 @@ namespace FennoLix.FileIo
                     if (b)
                     {
                         //存在 删除文件夹
-                        DelDir(url);
+                        return DelDir(url);
                     }
                 }
                 else
@@ -101,7 +102,10 @@ namespace FennoLix.FileIo
                         {
                             Directory.CreateDirectory(destPath + "\\" + fileSys.Name);
                         }
-                        CopyDir(fileSys.FullName, destPath + "\\" + fileSys.Name);
+                        if (!CopyDir(fileSys.FullName, destPath + "\\" + fileSys.Name))
+                        {
+                            return false;
+                        }
                     }
                     else
                     {

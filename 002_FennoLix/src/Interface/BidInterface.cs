@@ -118,6 +118,8 @@ namespace FennoLix.Interface
             try
             {
                 Hashtable map = new Hashtable();
+                map.Add("current", pageNumber);
+                map.Add("size", pageSize);
                 map.Add("projectType", projectType);
                 map.Add("examType", examType);
                 map.Add("checkType", checkType);

@@ -50,8 +50,8 @@ namespace FennoLix.Interface
                                 {
                                     // The column type is taken from the first value's runtime
                                     // type, but the cells below are filled with ToString() text. A
-                                    // null value here throws at GetType().
-                                    dtPage.Columns.Add(item, map[item].GetType());
+                                    // null value gets an object column and stays DBNull.
+                                    dtPage.Columns.Add(item, map[item] == null ? typeof(object) : map[item].GetType());
                                 }
                                 else
                                 {
@@ -62,7 +62,7 @@ namespace FennoLix.Interface
                                         var itemdate = map[item] as Dictionary<string, object>;
                                         foreach (var items in itemdate.Keys)
                                         {
-                                            dt.Columns.Add(items, itemdate[items].GetType());
+                                            dt.Columns.Add(items, typeof(object));
                                         }
                                     }
                                     else
@@ -71,15 +71,14 @@ namespace FennoLix.Interface
 
                                         // Only the first record sets the record columns. A key
                                         // that shows up only in a later record throws when it is
-                                        // assigned further down.
+                                        // assigned further down. The columns hold each value as it
+                                        // is, so nulls and fields of mixed types are kept.
                                         foreach (Dictionary<string, object> date in list)
                                         {
                                             foreach (var d in date.Keys)
                                             {
-                                                dt.Columns.Add(d, date[d].GetType());
+                                                dt.Columns.Add(d, typeof(object));
                                             }
-                                            // A record value of null throws at GetType(), so every
-                                            // field in the first record must be non-null.
                                             break;
                                         }
                                     }
@@ -91,7 +90,7 @@ namespace FennoLix.Interface
                         {
                             if (item != "data" && item != "rows")
                             {
-                                row[item] = map[item].ToString();
+                                row[item] = map[item] == null ? null : map[item].ToString();
                             }
                         }
                         dtPage.Rows.Add(row);
