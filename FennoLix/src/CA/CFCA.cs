@@ -12,7 +12,6 @@ namespace FennoLix.CA
             CryptoKitLib.ICryptoAgent cryptoAgent = new CryptoKitLib.CryptoAgent();
             try
             {
-                string strCaType = string.Empty;
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
@@ -58,7 +57,6 @@ namespace FennoLix.CA
             CryptoKitLib.ICryptoAgent cryptoAgent = new CryptoKitLib.CryptoAgent();
             try
             {
-                string strCaType = string.Empty;
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
@@ -109,7 +107,6 @@ namespace FennoLix.CA
             CryptoKitLib.ICryptoAgent cryptoAgent = new CryptoKitLib.CryptoAgent();
             try
             {
-                string strCaType = string.Empty;
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
@@ -158,7 +155,6 @@ namespace FennoLix.CA
             CryptoKitLib.ICryptoAgent cryptoAgent = new CryptoKitLib.CryptoAgent();
             try
             {
-                string strCaType = string.Empty;
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
@@ -203,7 +199,6 @@ namespace FennoLix.CA
             try
             {
                 CryptoKitLib.ICryptoAgent cryptoAgent = new CryptoKitLib.CryptoAgent();
-                string strCaType = string.Empty;
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;
@@ -260,7 +255,6 @@ namespace FennoLix.CA
             try
             {
                 CryptoKitLib.ICryptoAgent cryptoAgent = new CryptoKitLib.CryptoAgent();
-                string strCaType = string.Empty;
                 bool isSelectOk = false;
                 string strCSPName = "CFCA FOR UKEY CSP v1.1.0";
                 string strCardNo = string.Empty;

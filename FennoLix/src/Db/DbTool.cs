@@ -22,10 +22,10 @@ namespace FennoLix.Db
             int i = 0;
             foreach (PropertyInfo protype in type.GetProperties())
             {
-                strSql += protype.Name.ToString() + ",";
+                strSql += protype.Name + ",";
                 string value = protype.GetValue(pro, null) == null ? "" : protype.GetValue(pro, null).ToString();
-                 strPSql += "@"+protype.Name.ToString() + ",";
-                ps[i] = new SQLiteParameter("@"+protype.Name.ToString(), value);
+                 strPSql += "@"+protype.Name + ",";
+                ps[i] = new SQLiteParameter("@"+protype.Name, value);
                 i++;
             }
             strSql = strSql.Substring(0, strSql.Length - 1);
@@ -59,10 +59,10 @@ namespace FennoLix.Db
                 int i = 0;
                 foreach (PropertyInfo protype in type.GetProperties())
                 {
-                    strSql += protype.Name.ToString() + ",";
+                    strSql += protype.Name + ",";
                     string value = protype.GetValue(pro[k], null) == null ? "" : protype.GetValue(pro[k], null).ToString();
-                    strPSql += "@" + protype.Name.ToString()+k.ToString() + ",";
-                    ps[k* tCount + i] = new SQLiteParameter("@" + protype.Name.ToString()+ k.ToString(), value);
+                    strPSql += "@" + protype.Name+k.ToString() + ",";
+                    ps[k* tCount + i] = new SQLiteParameter("@" + protype.Name+ k.ToString(), value);
                     i++;
                 }
                 strSql = strSql.Substring(0, strSql.Length - 1);
@@ -97,10 +97,10 @@ namespace FennoLix.Db
                 string strPSql = ") VALUES (";
                 for (int i = 0; i < datatable.Columns.Count; i++)
                 {
-                    strSql += datatable.Columns[i].ColumnName.ToString() + ",";
+                    strSql += datatable.Columns[i].ColumnName + ",";
                     string value = datatable.Rows[k][i] == null ? "" : datatable.Rows[k][i].ToString();
-                    strPSql += "@" + datatable.Columns[i].ColumnName.ToString() + k.ToString() + ",";
-                    ps[k * datatable.Columns.Count + i] = new SQLiteParameter("@" + datatable.Columns[i].ColumnName.ToString()+k.ToString(), value);
+                    strPSql += "@" + datatable.Columns[i].ColumnName + k.ToString() + ",";
+                    ps[k * datatable.Columns.Count + i] = new SQLiteParameter("@" + datatable.Columns[i].ColumnName+k.ToString(), value);
                 }
                 strSql = strSql.Substring(0, strSql.Length - 1);
                 strPSql = strPSql.Substring(0, strPSql.Length - 1);
@@ -156,19 +156,19 @@ namespace FennoLix.Db
             foreach (PropertyInfo protype in type.GetProperties())
             {
                 string value = protype.GetValue(pro, null) == null ? "" : protype.GetValue(pro, null).ToString();
-                if (protype.Name.ToString() == "id"|| protype.Name.ToString() == "Id")
+                if (protype.Name == "id"|| protype.Name == "Id")
                 {
-                    strPSql += protype.Name.ToString() +"="+ "@" + protype.Name.ToString() ;
+                    strPSql += protype.Name +"="+ "@" + protype.Name ;
                 }
                 else
                 {
                     if (protype.GetValue(pro, null) != null)
                     {
-                        strSql += protype.Name.ToString() + "=" +"@"+protype.Name.ToString() + ",";
+                        strSql += protype.Name + "=" +"@"+protype.Name + ",";
                     }
                 }
                 
-                ps[i] = new SQLiteParameter("@" + protype.Name.ToString(), value);
+                ps[i] = new SQLiteParameter("@" + protype.Name, value);
                 i++;
             }
             
@@ -199,18 +199,18 @@ namespace FennoLix.Db
                 foreach (PropertyInfo protype in type.GetProperties())
                 {
                     string value = protype.GetValue(pro, null) == null ? "" : protype.GetValue(pro, null).ToString();
-                    if (protype.Name.ToString() == "id" || protype.Name.ToString() == "Id")
+                    if (protype.Name == "id" || protype.Name == "Id")
                     {
-                        strPSql = strPSql + protype.Name.ToString() + "=" + "@" + protype.Name.ToString()+"_"+ j;
+                        strPSql = strPSql + protype.Name + "=" + "@" + protype.Name+"_"+ j;
                     }
                     else
                     {
                         if (value !="")
                         {
-                            totalSql += protype.Name.ToString() + "=" + "@" + protype.Name.ToString() +"_"+ j + ",";
+                            totalSql += protype.Name + "=" + "@" + protype.Name +"_"+ j + ",";
                         }
                     }
-                    ps[j] = new SQLiteParameter("@" + protype.Name.ToString() +"_"+ j, value);
+                    ps[j] = new SQLiteParameter("@" + protype.Name +"_"+ j, value);
                     j++;
                 }
                 totalSql = totalSql.Substring(0, totalSql.Length - 1);
@@ -231,8 +231,7 @@ namespace FennoLix.Db
         public static System.Data.DataTable Select(string tableName)
         {
             string sql = "SELECT '' as sort,* FROM " + tableName + ";";
-            DataTable datatable = SQLiteHelper.ExecuteDataTable(sql);
-            return datatable;
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
 
         public static List<T> Select<T>(string tableName) where T : class, new()
@@ -273,8 +272,7 @@ namespace FennoLix.Db
         public static DataTable Select(string tableName,string where)
         {
             string sql = "SELECT  '' as sort,* FROM " + tableName + " WHERE "+ where + ";";
-            DataTable datatable = SQLiteHelper.ExecuteDataTable(sql);
-            return datatable;
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
 
 
@@ -350,8 +348,7 @@ namespace FennoLix.Db
 
         public static DataTable Select(string tableName, string strColumns, string strWhere, string strOrder, int pageSize, int currentIndex, out int recordOut)
         {
-            DataTable datatable = SQLiteHelper.SelectPaging(tableName, strColumns, strWhere, strOrder, pageSize, currentIndex, out recordOut);
-            return datatable;
+            return SQLiteHelper.SelectPaging(tableName, strColumns, strWhere, strOrder, pageSize, currentIndex, out recordOut);
         }
     }
 }

@@ -133,7 +133,7 @@ namespace FennoLix.FileIo
                 if (File.Exists(FilePath))
                 {
                     psi.FileName = FilePath;                    //设定需要启动的文件
-                    Process p = Process.Start(psi);             //启动外部程序 
+                    Process.Start(psi);                         //启动外部程序 
                     fg = true;
                 }
             }

@@ -18,8 +18,7 @@ namespace FennoLix.FileIo
                 Workbook workbook = new Workbook();
                 workbook.Open(excelUrl);
                 Cells cells = workbook.Worksheets[0].Cells;
-                DataTable table = cells.ExportDataTableAsString(0, 0, cells.MaxDataRow + 1, cells.MaxColumn + 1, true);
-                return table;
+                return cells.ExportDataTableAsString(0, 0, cells.MaxDataRow + 1, cells.MaxColumn + 1, true);
             }
             catch (Exception ex)
             {

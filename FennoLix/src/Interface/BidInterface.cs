@@ -48,8 +48,7 @@ namespace FennoLix.Interface
                 // the catch turns that into null, the same result as a server-side failure.
                 if (obj["success"])
                 {
-                    DataSet subject = JsonData.ToDataSet(obj["data"]);
-                    return subject;
+                    return JsonData.ToDataSet(obj["data"]);
                 }
                 else
                 {
@@ -135,8 +134,7 @@ namespace FennoLix.Interface
                 dynamic obj = jss.Deserialize<Object>(data);
                 if (obj["success"])
                 {
-                    DataSet subject = JsonData.ToDataSet(obj["data"]);
-                    return subject;
+                    return JsonData.ToDataSet(obj["data"]);
                 }
                 else
                 {
@@ -170,8 +168,7 @@ namespace FennoLix.Interface
                 {
                     obj = obj["data"];
                     // The "data" object is flattened into a single-row table, one column per term.
-                    DataTable dt = JsonData.ToDataTabelOneRow(obj);
-                    return dt;
+                    return JsonData.ToDataTabelOneRow(obj);
                 }
                 else
                 {

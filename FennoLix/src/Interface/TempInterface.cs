@@ -29,8 +29,7 @@ namespace FennoLix.Interface
             //判断微服务返回值
             if (jsonObj["success"])
             {
-                DataSet set = JsonData.ToDataSet(jsonObj["data"]);
-                return set;
+                return JsonData.ToDataSet(jsonObj["data"]);
             }
             else
             {
@@ -57,8 +56,7 @@ namespace FennoLix.Interface
                 if (jsonObj["success"] == true) {
                     // Unlike getServiceTemp, the whole reply string goes to JsonData.ToDataSet
                     // here, not only its "data" member.
-                    DataSet set = JsonData.ToDataSet(json);
-                    return set;
+                    return JsonData.ToDataSet(json);
                 }
                 else {
                     return null;
@@ -89,7 +87,7 @@ namespace FennoLix.Interface
                     }
                     else
                     {
-                        data.Add(c.Name.ToString(), c.GetValue(temp, null) == null ? "" : c.GetValue(temp, null).ToString());
+                        data.Add(c.Name, c.GetValue(temp, null) == null ? "" : c.GetValue(temp, null).ToString());
                     }
                 }
                 // These are added after the loop, so a model property named enterpriseId or fileId
@@ -135,7 +133,7 @@ namespace FennoLix.Interface
                         }
                         else
                         {
-                            data.Add(c.Name.ToString(), c.GetValue(temp, null) == null ? "" : c.GetValue(temp, null).ToString());
+                            data.Add(c.Name, c.GetValue(temp, null) == null ? "" : c.GetValue(temp, null).ToString());
                         }
                     }
                 }
