@@ -250,7 +250,7 @@ namespace FennoLix.CA
             return 10 + (int)(BitConverter.ToUInt32(buffer, 0) % 89);
         }
 
-        public static bool Decrypt(string str, string strSymSourceFile, string strSymDecryptFile)
+        public static bool Decrypt(string sealmessage, string strSymSourceFile, string strSymDecryptFile)
         {
             try
             {
@@ -263,7 +263,7 @@ namespace FennoLix.CA
                 isSelectOk = cryptoAgent.SelectEncryptCert(strCardNo, strPin, strKeyID, strCSPName);
                 if (isSelectOk)
                 {
-                    string strKey = cryptoAgent.DecryptMsgCMSEnvelope(str, strCSPName);
+                    string strKey = cryptoAgent.DecryptMsgCMSEnvelope(sealmessage, strCSPName);
                     if (strKey != null && strKey != "")
                     {
                         byte[] btKey = Convert.FromBase64String(strKey);
@@ -304,10 +304,10 @@ namespace FennoLix.CA
                         byte[] btBuffer = new byte[2048];
                         while (source.Position < source.Length)
                         {
-                            if (source.Length - source.Position > 2048)
+                            if (source.Length - source.Position > btBuffer.Length)
                             {
-                                source.Read(btBuffer, 0, 2048);
-                                cryStream.Write(btBuffer, 0, 2048);
+                                source.Read(btBuffer, 0, btBuffer.Length);
+                                cryStream.Write(btBuffer, 0, btBuffer.Length);
                             }
 
                             else
@@ -352,10 +352,10 @@ namespace FennoLix.CA
                         byte[] btBuffer = new byte[2048];
                         while (source.Position < source.Length)
                         {
-                            if (source.Length - source.Position >= 2048)
+                            if (source.Length - source.Position >= btBuffer.Length)
                             {
-                                source.Read(btBuffer, 0, 2048);
-                                cryStream.Write(btBuffer, 0, 2048);
+                                source.Read(btBuffer, 0, btBuffer.Length);
+                                cryStream.Write(btBuffer, 0, btBuffer.Length);
                             }
 
                             else

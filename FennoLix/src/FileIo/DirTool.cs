@@ -14,8 +14,8 @@ namespace FennoLix.FileIo
         {
             try
             {
-                DirectoryInfo fileInfo = new DirectoryInfo(url);
-                fileInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;  //去除文件夹的只读属性
+                DirectoryInfo dirInfo = new DirectoryInfo(url);
+                dirInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;  //去除文件夹的只读属性
                 System.IO.File.SetAttributes(url, System.IO.FileAttributes.Normal); //去除文件的只读属性
                 //判断文件夹是否还存在
                 if (Directory.Exists(url))
@@ -46,16 +46,17 @@ namespace FennoLix.FileIo
             }
         }
         /// <summary>
-        /// When the folder is missing it is created. When it exists and b is true it is deleted.
+        /// When the folder is missing it is created. When it exists and deleteIfExists is true it is
+        /// deleted.
         /// Exceptions are rethrown to the caller.
         /// </summary>
-        public static Boolean CreDir(string url, Boolean b)
+        public static Boolean CreDir(string url, Boolean deleteIfExists)
         {
             try
             {
                 if (Directory.Exists(url))
                 {
-                    if (b)
+                    if (deleteIfExists)
                     {
                         //存在 删除文件夹
                         return DelDir(url);
@@ -125,7 +126,7 @@ namespace FennoLix.FileIo
         /// </summary>
         public static Boolean OpenFile(string FilePath)
         {
-            Boolean fg = false;
+            Boolean opened = false;
             try
             {
                 ProcessStartInfo psi = new ProcessStartInfo();
@@ -134,14 +135,14 @@ namespace FennoLix.FileIo
                 {
                     psi.FileName = FilePath;                    //设定需要启动的文件
                     Process.Start(psi);                         //启动外部程序 
-                    fg = true;
+                    opened = true;
                 }
             }
             catch (Exception ex) // 异常处理
             {
-                fg = false;
+                opened = false;
             }
-            return fg;
+            return opened;
         }
     }
 }

@@ -59,8 +59,8 @@ namespace FennoLix.Interface
                                     // a single record object apart from a list of records.
                                     if (map[item].ToString() == "System.Collections.Generic.Dictionary`2[System.String,System.Object]")
                                     {
-                                        var itemdate = map[item] as Dictionary<string, object>;
-                                        foreach (var items in itemdate.Keys)
+                                        var record = map[item] as Dictionary<string, object>;
+                                        foreach (var items in record.Keys)
                                         {
                                             dt.Columns.Add(items, typeof(object));
                                         }
@@ -73,9 +73,9 @@ namespace FennoLix.Interface
                                         // that shows up only in a later record throws when it is
                                         // assigned further down. The columns hold each value as it
                                         // is, so nulls and fields of mixed types are kept.
-                                        foreach (Dictionary<string, object> date in list)
+                                        foreach (Dictionary<string, object> record in list)
                                         {
-                                            foreach (var d in date.Keys)
+                                            foreach (var d in record.Keys)
                                             {
                                                 dt.Columns.Add(d, typeof(object));
                                             }
@@ -102,12 +102,12 @@ namespace FennoLix.Interface
                                 // single object becomes exactly one row in dataTable.
                                 if (map[item].ToString() == "System.Collections.Generic.Dictionary`2[System.String,System.Object]")
                                 {
-                                    var itemdate = map[item] as Dictionary<string, object>;
+                                    var record = map[item] as Dictionary<string, object>;
                                     var dr = dt.NewRow();
 
-                                    foreach (var items in itemdate.Keys)
+                                    foreach (var items in record.Keys)
                                     {
-                                        dr[items] = itemdate[items];
+                                        dr[items] = record[items];
                                     }
                                     dt.Rows.Add(dr);
                                 }
@@ -115,13 +115,13 @@ namespace FennoLix.Interface
                                 {
                                     var list = map[item] as ArrayList;
 
-                                    foreach (Dictionary<string, object> date in list)
+                                    foreach (Dictionary<string, object> record in list)
                                     {
                                         var dr = dt.NewRow();
 
-                                        foreach (var d in date.Keys)
+                                        foreach (var d in record.Keys)
                                         {
-                                            dr[d] = date[d];
+                                            dr[d] = record[d];
                                         }
                                         dt.Rows.Add(dr);
                                     }
@@ -195,12 +195,12 @@ namespace FennoLix.Interface
             var serializer = new JavaScriptSerializer();
             // The top-level JSON must be an array of objects. A single object would be enumerated
             // as key/value pairs, and the item.Key calls would fail.
-            dynamic obje = serializer.Deserialize<object>(str);
+            dynamic rows = serializer.Deserialize<object>(str);
 
             var tb = new DataTable();
             // Columns are the union of keys over all records, so the records don't all need the
             // same fields.
-            foreach (var row in obje) // One record
+            foreach (var row in rows) // One record
             {
                 foreach (var item in row)
                 {
@@ -211,7 +211,7 @@ namespace FennoLix.Interface
                 }
             }
 
-            foreach (var row in obje) // One record
+            foreach (var row in rows) // One record
             {
                 var dr = tb.NewRow();
                 foreach (var item in row)
@@ -235,23 +235,23 @@ namespace FennoLix.Interface
             var dt = new DataTable();
             // The caller has to pass an enumerable of dictionaries, for example the result of
             // deserializing a JSON array.
-            foreach (var obj in dyna) // One records
+            foreach (var row in dyna) // One record
             {
-                foreach (var dict in obj)
+                foreach (var item in row)
                 {
-                    if (!dt.Columns.Contains(dict.Key))
+                    if (!dt.Columns.Contains(item.Key))
                     {
-                        dt.Columns.Add(dict.Key);
+                        dt.Columns.Add(item.Key);
                     }
                 }
             }
 
-            foreach (var obj in dyna) // One records
+            foreach (var row in dyna) // One record
             {
                 var dr = dt.NewRow();
-                foreach (var dict in obj)
+                foreach (var item in row)
                 {
-                    dr[dict.Key] = dict.Value;
+                    dr[item.Key] = item.Value;
                 }
                 dt.Rows.Add(dr);
             }
@@ -265,17 +265,17 @@ namespace FennoLix.Interface
         public static DataTable ToDataTabelOneRow(dynamic dyna)
         {
             var dt = new DataTable();
-            foreach (var obj in dyna)
+            foreach (var item in dyna)
             {
-                if (!dt.Columns.Contains(obj.Key))
+                if (!dt.Columns.Contains(item.Key))
                 {
-                    dt.Columns.Add(obj.Key);
+                    dt.Columns.Add(item.Key);
                 }
             }
             var dr = dt.NewRow();
-            foreach (var obj in dyna)
+            foreach (var item in dyna)
             {
-                dr[obj.Key] = obj.Value;
+                dr[item.Key] = item.Value;
             }
             dt.Rows.Add(dr);
             return dt;
