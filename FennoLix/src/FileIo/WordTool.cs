@@ -27,9 +27,6 @@ namespace FennoLix.FileIo
             {
                 throw e;
             }
-            finally
-            {
-            }
         }
         public static Boolean delWord(string url)
         {
@@ -41,9 +38,6 @@ namespace FennoLix.FileIo
             catch (Exception ex)
             {
                 throw ex;
-            }
-            finally
-            {
             }
         }
         public static Boolean saveAsPDF(string docPath, String pdfPath)
